@@ -565,7 +565,7 @@ namespace ELLEDEX.SceneManagement
             {
                 Scene sceneRef = s_queuePendingUnloadingNonAddressableScenes.Dequeue();
                 // If we are not already unloading this scene or already unloaded it somehow.
-                if (s_hashNonAddressableScenesCurrentlyUnloading.Add(sceneRef) && sceneRef.isLoaded)
+                if (sceneRef.isLoaded && s_hashNonAddressableScenesCurrentlyUnloading.Add(sceneRef))
                 {
                     SceneManager.UnloadSceneAsync(sceneRef, UnloadSceneOptions.UnloadAllEmbeddedSceneObjects).completed += (_asyncOperation) =>
                     {
